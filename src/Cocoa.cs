@@ -22,6 +22,7 @@ namespace SolbeTec
 		readonly IntPtr selURLWithString = get_selector ("URLWithString:");
 		readonly IntPtr selArrayWithObjects = get_selector ("arrayWithObjects:count:");
 		readonly IntPtr Alloc = get_selector ("alloc");
+		readonly IntPtr selInitWithUTF8String = get_selector ("initWithUTF8String:");
 
 		#region objc library mappings
 
@@ -468,6 +469,19 @@ namespace SolbeTec
 				return nse.Rotation;
 			else
 				throw new ArgumentException ("type");
+		}
+
+		/// <summary>
+		/// The NSString copies the UTF-8 text, so the buffer is freed after the call.
+		/// </summary>
+		IntPtr to_ns_string (string str)
+		{
+			IntPtr utf8 = Marshal.StringToCoTaskMemUTF8 (str);
+			try {
+				return send_int_ptr (send_int_ptr (get_class ("NSString"), Alloc), selInitWithUTF8String, utf8);
+			} finally {
+				Marshal.FreeCoTaskMem (utf8);
+			}
 		}
 
 		IntPtr ICocoaInterface.ToNSString (string str)
