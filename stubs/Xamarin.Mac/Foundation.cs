@@ -122,7 +122,7 @@ namespace Foundation
 	{
 		public static NSUserDefaults StandardUserDefaults = new NSUserDefaults ();
 
-		readonly ConcurrentDictionary<string, bool> m_values = new ConcurrentDictionary<string, bool> ();
+		readonly Dictionary<string, bool> m_values = new Dictionary<string, bool> ();
 
 		public void SetBool (bool _value, string _key)
 		{
