@@ -91,11 +91,13 @@ namespace AppKit
 			XElement nib = XElement.Load (Path.Combine (AppContext.BaseDirectory, NSBundle.MainBundle.InfoDictionary.ObjectForKey (new NSString ("NSMainNibFile")) + ".xib"));
 			foreach (XElement element in nib.Descendants ()) {
 				string name = (string)element.Attribute ("customClass");
-				Type type = Assembly.GetEntryAssembly ().GetTypes ().FirstOrDefault (t => name != null && t.GetCustomAttribute<RegisterAttribute> ()?.Name == name);
 				if (element.Name == "menu" && (string)element.Attribute ("systemMenu") == "main") {
 					app.MainMenu = new NSMenu ((string)element.Attribute ("title"));
-				} else if (type != null) {
-					app.Delegate = (NSApplicationDelegate)Activator.CreateInstance (type);
+				} else if (name != null) {
+					Type type = Assembly.GetEntryAssembly ().GetTypes ().FirstOrDefault (t => t.GetCustomAttribute<RegisterAttribute> ()?.Name == name);
+					if (type != null) {
+						app.Delegate = (NSApplicationDelegate)Activator.CreateInstance (type);
+					}
 				}
 			}
 			app.Delegate.WillFinishLaunching (null);
