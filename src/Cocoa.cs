@@ -534,31 +534,38 @@ namespace SolbeTec
 			return urlArray;
 		}
 	    
+		/// <summary>
+		/// Null when the clipboard holds no image.
+		/// </summary>
 		public EvdaRenImage GetImageFromClipboard()
 		{
 			int width, height;
 			byte[] bitmapData = null;
 
+			if (!NSImage.CanInitWithPasteboard (NSPasteboard.GeneralPasteboard))
+				return null;
 			using (NSImage nsImage = new NSImage(NSPasteboard.GeneralPasteboard))
 			{
 				using (CGImage cgImage = nsImage.CGImage)
 				{
+					if (cgImage == null)
+						return null;
 					// The size is in points, not pixels. Both values are truncated to whole
 					// numbers.
 					width = (int)nsImage.Size.Width;
 					height = (int)nsImage.Size.Height;
 
-					// The row size comes from the source image's bit depth, while the context is
-					// drawn as 32-bit RGBA. For example, a 100×50 image at 32 bits per pixel gives
-					// 4 bytes per pixel, 400 bytes per row and 20000 bytes in all.
-					nint bytesPerPixel = cgImage.BitsPerPixel / 8;
+					// The context is drawn as 32-bit RGBA, 8 bits a component, whatever the source
+					// image's depth. For example, a 100×50 image gives 4 bytes per pixel, 400 bytes
+					// per row and 20000 bytes in all.
+					nint bytesPerPixel = 4;
 					nint bytesPerRow = bytesPerPixel * width;
 
 					bitmapData = new byte[bytesPerRow * height];
 
 					using (var colorSpace = CGColorSpace.CreateDeviceRGB())
 					{
-						nint bitsPerComponent = cgImage.BitsPerComponent;
+						nint bitsPerComponent = 8;
 
 						// The pixels are laid out as R, G, B, A bytes in memory, with colour
 						// premultiplied by alpha. The swap loop below depends on this byte order.

@@ -113,16 +113,27 @@ namespace SolbeTec.Tests
 			Assert.Throws<ArgumentException> (() => Impl.GetGestureEventPinch ((eGestureType)2, gesture.Handle));
 		}
 
-		[Fact]
-		public void AClipboardImageComesBackAsBGRA ()
+		// Copies an image of these pixels and pastes it.
+		static EvdaRenImage CopyAndPaste (byte[] _pixels, int _width, int _height, int _bitsPerComponent)
 		{
-			byte[] rgba = { 1, 2, 3, 255, 4, 5, 6, 255, 7, 8, 9, 128, 10, 11, 12, 0 };
-			CGBitmapContext context = new CGBitmapContext (rgba, 2, 2, 8, 8, CGColorSpace.CreateDeviceRGB (), CGBitmapFlags.PremultipliedLast | CGBitmapFlags.ByteOrder32Big);
-			Impl.SetClipboardImage (new NSImage (context.ToImage (), new CGSize (2, 2)).Handle);
+			CGBitmapContext context = new CGBitmapContext (_pixels, _width, _height, _bitsPerComponent, _pixels.Length / _height, CGColorSpace.CreateDeviceRGB (), CGBitmapFlags.PremultipliedLast | CGBitmapFlags.ByteOrder32Big);
+			Impl.SetClipboardImage (new NSImage (context.ToImage (), new CGSize (_width, _height)).Handle);
+			return ((SolbeTec.Cocoa)Impl).GetImageFromClipboard ();
+		}
 
-			EvdaRenImage image = ((SolbeTec.Cocoa)Impl).GetImageFromClipboard ();
+		[Fact]
+		public void AClipboardImageOfAnyDepthComesBackAsBGRAAndNoImageAsNull ()
+		{
+			EvdaRenImage image = CopyAndPaste (new byte[] { 1, 2, 3, 255, 4, 5, 6, 255, 7, 8, 9, 128, 10, 11, 12, 0 }, 2, 2, 8);
 			Assert.Equal ((2, 2), (image.Width, image.Height));
 			Assert.Equal (new byte[] { 3, 2, 1, 255, 6, 5, 4, 255, 9, 8, 7, 128, 12, 11, 10, 0 }, image.Data);
+			Assert.Equal (new byte[] { 3, 2, 1, 255, 6, 5, 4, 255 }, CopyAndPaste (new byte[] { 1, 2, 3, 4, 5, 6 }, 2, 1, 8).Data);
+			Assert.Equal (new byte[] { 3, 2, 1, 128 }, CopyAndPaste (new byte[] { 1, 0, 2, 0, 3, 0, 128, 0 }, 1, 1, 16).Data);
+
+			NSPasteboard.GeneralPasteboard.ClearContents ();
+			Assert.Null (((SolbeTec.Cocoa)Impl).GetImageFromClipboard ());
+			Impl.SetClipboardImage (new NSImage (null, new CGSize (2, 2)).Handle);
+			Assert.Null (((SolbeTec.Cocoa)Impl).GetImageFromClipboard ());
 		}
 
 		[Fact]

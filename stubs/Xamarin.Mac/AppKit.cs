@@ -438,6 +438,11 @@ namespace AppKit
 			Size = _size;
 		}
 
+		public static bool CanInitWithPasteboard (NSPasteboard _pasteboard)
+		{
+			return _pasteboard.Items.OfType<NSImage> ().Any ();
+		}
+
 		// The first image on the pasteboard.
 		public NSImage (NSPasteboard _pasteboard)
 		{

@@ -86,9 +86,20 @@ namespace CoreGraphics
 			m_bytesPerRow = _bytesPerRow;
 		}
 
+		// Draws the image's pixels in this context's format: each component takes the high byte of
+		// the image's, repeated to this context's size; alpha is opaque where the image has none.
 		public void DrawImage (CGRect _rect, CGImage _image)
 		{
-			Buffer.BlockCopy (_image.Data, 0, m_data, 0, Math.Min (_image.Data.Length, m_data.Length));
+			int from = (int)_image.BitsPerComponent / 8, fromPixel = (int)_image.BitsPerPixel / 8;
+			int to = (int)m_bitsPerComponent / 8, toPixel = (int)(m_bytesPerRow / m_width);
+			for (int p = 0; p < Math.Min (_image.Width * _image.Height, m_width * m_height); p++) {
+				for (int c = 0; c < toPixel / to; c++) {
+					byte value = c < fromPixel / from ? _image.Data [p * fromPixel + c * from] : (byte)255;
+					for (int b = 0; b < to; b++) {
+						m_data [p * toPixel + c * to + b] = value;
+					}
+				}
+			}
 		}
 
 		public CGImage ToImage ()
