@@ -19,7 +19,7 @@ namespace SolbeTec
 		/// </summary>
 		readonly IntPtr selUTF8String = get_selector ("UTF8String");
 		readonly IntPtr selFileSystemRepresentation = get_selector ("fileSystemRepresentation");
-		readonly IntPtr selURLWithString = get_selector ("URLWithString:");
+		readonly IntPtr selFileURLWithPath = get_selector ("fileURLWithPath:");
 		readonly IntPtr selArrayWithObjects = get_selector ("arrayWithObjects:count:");
 		readonly IntPtr Alloc = get_selector ("alloc");
 		readonly IntPtr selInitWithUTF8String = get_selector ("initWithUTF8String:");
@@ -503,12 +503,12 @@ namespace SolbeTec
 		}
 
 		/// <summary>
-		/// The path string is passed to URLWithString: unchanged.
+		/// fileURLWithPath: makes a file URL of the path, percent-encoding what a URL can't hold.
 		/// </summary>
 		IntPtr ICocoaInterface.FilePathToNSURL (string _filepath)
 		{
 			return send_int_ptr (get_class ("NSURL"), 
-			                     selURLWithString, to_ns_string(_filepath));
+			                     selFileURLWithPath, to_ns_string(_filepath));
 		}
 
 		IntPtr ICocoaInterface.ToNSArray (IntPtr[] _array)

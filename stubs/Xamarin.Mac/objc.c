@@ -54,6 +54,21 @@ static object *make (const char *cls, char *text)
 	return o;
 }
 
+/* The file URL of a path: file:// and the path, percent-encoded. */
+static char *file_url (const char *path)
+{
+	char *url = malloc (7 + 3 * strlen (path) + 1), *u = url + sprintf (url, "file://");
+	for (; *path; path++) {
+		unsigned char c = *path;
+		if (isalnum (c) || strchr ("/-._~", c))
+			*u++ = c;
+		else
+			u += sprintf (u, "%%%02X", c);
+	}
+	*u = 0;
+	return url;
+}
+
 /* The path of a URL: without a file:// scheme, percent-decoded. */
 static char *path_of (const char *url)
 {
@@ -77,6 +92,9 @@ void *objc_msgSend (object *self, const char *op, ...)
 {
 	void *result = NULL;
 	va_list ap;
+	/* A message to nil gives nil. */
+	if (!self)
+		return NULL;
 	va_start (ap, op);
 	if (!strcmp (op, "alloc")) {
 		result = make (self->cls, NULL);
@@ -85,8 +103,8 @@ void *objc_msgSend (object *self, const char *op, ...)
 		result = self;
 	} else if (!strcmp (op, "UTF8String")) {
 		result = self->text;
-	} else if (!strcmp (op, "URLWithString:")) {
-		result = make ("NSURL", strdup (va_arg (ap, object *)->text));
+	} else if (!strcmp (op, "fileURLWithPath:")) {
+		result = make ("NSURL", file_url (va_arg (ap, object *)->text));
 	} else if (!strcmp (op, "fileSystemRepresentation")) {
 		result = path_of (self->text);
 	} else if (!strcmp (op, "arrayWithObjects:count:")) {
