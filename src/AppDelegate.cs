@@ -328,10 +328,16 @@ namespace SolbeTec
 		static bool IDELoaded = false;
 
 		static Dictionary<GUIBase, NSMenuItem> m_mainMenuEntries = new Dictionary<GUIBase, NSMenuItem>();
+		static HashSet<GUIBase> m_hookedEntries = new HashSet<GUIBase>();
 		static void AddMainMenuEntry (GUIBase _menuEntry, NSMenuItem _nsMenuItem)
 		{
 			// Add throws on a duplicate gadget, so each gadget may appear only once per rebuild.
 			m_mainMenuEntries.Add (_menuEntry, _nsMenuItem);
+			// A gadget is hooked once, by its first rebuild: its handler finds the item of the
+			// current menu.
+			if (!m_hookedEntries.Add (_menuEntry)) {
+				return;
+			}
 
 			// Hook up to the changes and let us update our main menu appropriately to the gadgets
 			FocusCallback ondeactivatedChange = (bool _focus) => {
@@ -347,6 +353,7 @@ namespace SolbeTec
 			_menuEntry.OnDestroyed += (GUIBase _g) => {
 				_menuEntry.OnDestroyed.RemoveThis ();
 				_menuEntry.OnDeactivatedChange -= ondeactivatedChange;
+				m_hookedEntries.Remove (_menuEntry);
 			};
 		}
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -39,6 +41,20 @@ namespace SolbeTec.Tests
 			Assert.Equal ((",", NSEventModifierMask.CommandKeyMask), (file.ItemAt (1).KeyEquivalent, file.ItemAt (1).KeyEquivalentModifierMask));
 			Assert.Equal (("\uF704", (NSEventModifierMask)0), (file.ItemAt (2).KeyEquivalent, file.ItemAt (2).KeyEquivalentModifierMask));
 			Assert.Equal (("", (NSEventModifierMask)0), (file.ItemAt (3).KeyEquivalent, file.ItemAt (3).KeyEquivalentModifierMask));
+		}
+
+		[Fact]
+		public void RebuildingTheMenuHooksEachGadgetOnceAndItsNewItemFollowsIt ()
+		{
+			MenuBar menuBar = new MenuBar ();
+			MenuEntry entry = menuBar.Add (new MenuBarEntry { LocalisedLabel = "IDEMenu_File" }).Menu.Add (new MenuEntry { Label = "entry" });
+			for (int i = 0; i < 3; i++) {
+				WindowManager.OnMenuUpdated.Throw (null, menuBar);
+				WindowManager.OnPreProcess.Throw (TimeSpan.Zero);
+			}
+			Assert.Single ((IList)typeof (Event<FocusCallback>).GetField ("m_handlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (entry.OnDeactivatedChange));
+			entry.Active = false;
+			Assert.False (NSApplication.SharedApplication.MainMenu.ItemAt (1).Submenu.ItemAt (0).Enabled);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
