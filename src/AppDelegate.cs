@@ -52,8 +52,7 @@ namespace SolbeTec
 		// Processes the command line
 		static List<string> FilterCommandLineArguments (List <string> _args)
 		{
-			Assembly a = Assembly.GetEntryAssembly ();
-			string applicationLocation = a.Location;
+			string applicationLocation = Assembly.GetEntryAssembly ().Location;
 
 			// Remove the application location from the commandline argument
 			// and make sure is clean, nothing that is of type exe please
@@ -81,13 +80,13 @@ namespace SolbeTec
 			NSBundle bundle = NSBundle.MainBundle;
 			NSObject documentTypes = bundle.InfoDictionary.ObjectForKey (new NSString ("CFBundleDocumentTypes"));
 			if (documentTypes != null && documentTypes is NSArray) {
-				NSArray types = (NSArray)(documentTypes as NSArray);
+				NSArray types = (NSArray)documentTypes;
 				for (uint i = 0; i < types.Count; i++) {
 					NSDictionary itemType = types.GetItem<NSDictionary> (i);
 					if (itemType != null) {
 						NSObject extensions = itemType.ObjectForKey (new NSString ("CFBundleTypeExtensions"));
 						if (extensions != null && extensions is NSArray) {
-							NSArray extArray = (NSArray)(extensions as NSArray);
+							NSArray extArray = (NSArray)extensions;
 							for (uint j = 0; j < extArray.Count; j++) {
 								NSString extension = extArray.GetItem<NSString> (j);
 								if (!string.IsNullOrWhiteSpace (extension)) {
@@ -109,11 +108,9 @@ namespace SolbeTec
 				}
 			}
 
-			Assembly entryAssembly = Assembly.GetEntryAssembly ();
-			string appDelegateLocation = entryAssembly.Location;
 			// Returning true for the application's own path keeps the system from reporting a
 			// failed open for it.
-			if (filename == appDelegateLocation) {
+			if (filename == Assembly.GetEntryAssembly ().Location) {
 				return true;
 			}
 			return false;
@@ -419,7 +416,7 @@ namespace SolbeTec
 					}
 					// Remove any trailing item which is a separator
 					if (subMenu.Count > 0) {
-						nint itemIndex = subMenu.Count - (nint)1;
+						nint itemIndex = subMenu.Count - 1;
 						if (subMenu.ItemAt (itemIndex).IsSeparatorItem) {
 							subMenu.RemoveItemAt (itemIndex);
 						}
@@ -520,7 +517,7 @@ namespace SolbeTec
 			}));
 			NSWindow win = NSApplication.SharedApplication.KeyWindow;
 			minimizeMenu.Enabled = ((win != null) && !win.IsMiniaturized && !FullScreenWindows.Contains (win.Handle));
-			Console.WriteLine ("Key window? " + ((win == null) ? false : true) + ", minimized = " + (win == null ? false : win.IsMiniaturized));
+			Console.WriteLine ("Key window? " + (win != null) + ", minimized = " + (win == null ? false : win.IsMiniaturized));
 			BuildMenuKeyEquivalence ("⌘M", minimizeMenu);
 
 			NSMenuItem bringAllToFrontMenu = null;
