@@ -641,55 +641,55 @@ namespace SolbeTec
 			return key;
 		}
 
-		static void BuildMenuKeyEquivalence (string _shortcut, NSMenuItem _subMenu)
+		static void BuildMenuKeyEquivalence (string _shortcut, NSMenuItem _menuItem)
 		{
 			// Shortcuts come in two forms: symbol-prefixed like "⌥⌘H", which yields no '+' split,
 			// or word-joined like "Ctrl+Shift+S". Spaces are dropped first, so "Ctrl + S" splits
 			// the same as "Ctrl+S".
-			string[] s = _shortcut.Replace (" ", string.Empty).Split (new char [] { '+' });
-			if (s.Length == 1) {
+			string[] keys = _shortcut.Replace (" ", string.Empty).Split (new char [] { '+' });
+			if (keys.Length == 1) {
 				// Check if the string has special (OSX) characters in it.
-				_subMenu.KeyEquivalentModifierMask = 0x0;
+				_menuItem.KeyEquivalentModifierMask = 0x0;
 				int c = 0;
 				// Leading modifier symbols are consumed until the first other character;
 				// everything from there on is the key. "⌥⌘H" gives Alternate|Command with key "h".
 				for (; c < _shortcut.Length; c++) {
 					char _c = _shortcut [c];
 					if (_c == '⌘') {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.CommandKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.CommandKeyMask;
 					} else if (_c == '⌥') {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.AlternateKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.AlternateKeyMask;
 					} else if (_c == '⌃') {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.ControlKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.ControlKeyMask;
 					} else if (_c == '⇧') {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.ShiftKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.ShiftKeyMask;
 					} else {
 						break;
 					}
 				}
-				_subMenu.KeyEquivalent = TranslateKeyEquivalent(_shortcut.Substring (c, _shortcut.Length - c));
-			} else if (s.Length > 1) {
-				_subMenu.KeyEquivalent = string.Empty;
-				_subMenu.KeyEquivalentModifierMask = 0x0;
-				foreach (string key in s) {
+				_menuItem.KeyEquivalent = TranslateKeyEquivalent(_shortcut.Substring (c, _shortcut.Length - c));
+			} else if (keys.Length > 1) {
+				_menuItem.KeyEquivalent = string.Empty;
+				_menuItem.KeyEquivalentModifierMask = 0x0;
+				foreach (string key in keys) {
 					if (key.ToLowerInvariant () == "command") {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.CommandKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.CommandKeyMask;
 					} else if (key.ToLowerInvariant () == "ctrl") {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.ControlKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.ControlKeyMask;
 					} else if (key.ToLowerInvariant () == "alt") {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.AlternateKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.AlternateKeyMask;
 					} else if (key.ToLowerInvariant () == "shift") {
-						_subMenu.KeyEquivalentModifierMask |= NSEventModifierMask.ShiftKeyMask;
+						_menuItem.KeyEquivalentModifierMask |= NSEventModifierMask.ShiftKeyMask;
 					} else {
 						// Only one non-modifier key is allowed. A second one, as in "Ctrl+K+D",
 						// clears both the key and the mask so the item ends up with no shortcut
 						// rather than a wrong one.
-						if (string.IsNullOrEmpty (_subMenu.KeyEquivalent)) {
-							_subMenu.KeyEquivalent = TranslateKeyEquivalent(key);
+						if (string.IsNullOrEmpty (_menuItem.KeyEquivalent)) {
+							_menuItem.KeyEquivalent = TranslateKeyEquivalent(key);
 						} else {
 							// Not implemented/Does not exist, just break
-							_subMenu.KeyEquivalent = string.Empty;
-							_subMenu.KeyEquivalentModifierMask = 0x0;
+							_menuItem.KeyEquivalent = string.Empty;
+							_menuItem.KeyEquivalentModifierMask = 0x0;
 							break;
 						}
 					}
