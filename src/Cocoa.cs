@@ -21,7 +21,7 @@ namespace SolbeTec
 		readonly IntPtr selFileSystemRepresentation = get_selector ("fileSystemRepresentation");
 		readonly IntPtr selFileURLWithPath = get_selector ("fileURLWithPath:");
 		readonly IntPtr selArrayWithObjects = get_selector ("arrayWithObjects:count:");
-		readonly IntPtr Alloc = get_selector ("alloc");
+		readonly IntPtr selAlloc = get_selector ("alloc");
 		readonly IntPtr selInitWithUTF8String = get_selector ("initWithUTF8String:");
 
 		#region objc library mappings
@@ -412,8 +412,7 @@ namespace SolbeTec
 
 		NSPoint ICocoaInterface.SendPoint (IntPtr receiver, IntPtr selector)
 		{
-			CGPoint ret = send_point (receiver, selector);
-			return ToNSPoint (ret);
+			return ToNSPoint (send_point (receiver, selector));
 		}
 
 		NSRect ICocoaInterface.SendRect (IntPtr receiver, IntPtr selector)
@@ -440,8 +439,7 @@ namespace SolbeTec
 		NSPoint ICocoaInterface.SendMouseScrollDelta (IntPtr receiver, float scaleFactor)
 		{
 			// The receiver must be an NSEvent handle, or the cast on the next line throws.
-			NSObject obj = Runtime.GetNSObject (receiver);
-			NSEvent nse = (NSEvent)obj;
+			NSEvent nse = (NSEvent)Runtime.GetNSObject (receiver);
 			NSPoint delta = new NSPoint ();
 			// Trackpad and Magic Mouse events carry precise pixel deltas, and only those are
 			// scaled. Line-based wheel deltas pass through unscaled. For example, a precise delta
@@ -458,14 +456,13 @@ namespace SolbeTec
 
 		double ICocoaInterface.GetGestureEventPinch (eGestureType type, IntPtr receiver)
 		{
-			NSObject obj = Runtime.GetNSObject (receiver);
-			NSEvent nse = (NSEvent)obj;
+			NSEvent nse = (NSEvent)Runtime.GetNSObject (receiver);
 
 			// Only PINCH and ROTATE are handled. Any other gesture type throws rather than
 			// returning a default.
 			if (type == eGestureType.PINCH)
-				return (double)nse.Magnification;
-			else if ((type == eGestureType.ROTATE))
+				return nse.Magnification;
+			else if (type == eGestureType.ROTATE)
 				return nse.Rotation;
 			else
 				throw new ArgumentException ("type");
@@ -478,7 +475,7 @@ namespace SolbeTec
 		{
 			IntPtr utf8 = Marshal.StringToCoTaskMemUTF8 (str);
 			try {
-				return send_int_ptr (send_int_ptr (get_class ("NSString"), Alloc), selInitWithUTF8String, utf8);
+				return send_int_ptr (send_int_ptr (get_class ("NSString"), selAlloc), selInitWithUTF8String, utf8);
 			} finally {
 				Marshal.FreeCoTaskMem (utf8);
 			}
@@ -498,8 +495,7 @@ namespace SolbeTec
 
 		string ICocoaInterface.FilePathFromNSURL (IntPtr _handle)
 		{
-			IntPtr path = send_int_ptr (_handle, selFileSystemRepresentation);
-			return Marshal.PtrToStringAuto (path);
+			return Marshal.PtrToStringAuto (send_int_ptr (_handle, selFileSystemRepresentation));
 		}
 
 		/// <summary>
@@ -514,24 +510,24 @@ namespace SolbeTec
 		IntPtr ICocoaInterface.ToNSArray (IntPtr[] _array)
 		{
 			// Convert the IntPtr array to unmanaged memory block
-			int _arrayLength = _array.Length;
+			int arrayLength = _array.Length;
 			// The buffer holds one pointer per element, so 3 elements on 64-bit need 24 bytes.
-			IntPtr unmanagedArray = Marshal.AllocHGlobal (_arrayLength * IntPtr.Size);
-			IntPtr urlArray = IntPtr.Zero;
+			IntPtr unmanagedArray = Marshal.AllocHGlobal (arrayLength * IntPtr.Size);
+			IntPtr nsArray = IntPtr.Zero;
 
 			try {
-				for (int j = 0; j < _arrayLength; j++) {
+				for (int j = 0; j < arrayLength; j++) {
 					Marshal.WriteIntPtr (unmanagedArray, j * IntPtr.Size, _array [j]);
 				}
 				// arrayWithObjects:count: copies the pointers into the new NSArray, so the buffer
-				// can be freed right after the call. If the call throws, urlArray stays zero.
-				urlArray = send_int_ptr (get_class ("NSArray"), selArrayWithObjects, unmanagedArray, _arrayLength);
+				// can be freed right after the call. If the call throws, nsArray stays zero.
+				nsArray = send_int_ptr (get_class ("NSArray"), selArrayWithObjects, unmanagedArray, arrayLength);
 			} finally {
 				// The unmanaged buffer is freed on every path, including when writing or sending
 				// throws.
 				Marshal.FreeHGlobal (unmanagedArray);
 			}
-			return urlArray;
+			return nsArray;
 		}
 	    
 		/// <summary>
@@ -584,11 +580,11 @@ namespace SolbeTec
 			//
 			// ...flip R and B channels.
 			//
-			int hmm = width * height;
+			int pixelCount = width * height;
 
 			// The loop assumes 4 bytes per pixel across the whole buffer. Swapping bytes 0 and 2
 			// of each pixel turns RGBA into BGRA, and alpha stays in place.
-			for (int i = 0; i < hmm; i++)
+			for (int i = 0; i < pixelCount; i++)
 			{
 				//
 				// Each pixel is 4 bytes, R-G-B-A
@@ -596,7 +592,7 @@ namespace SolbeTec
 				//
 				// Essentially, do a swap:
 
-				int bytesForB = pixelIndex + 2; // Skip R and G to reach B.
+				int blueIndex = pixelIndex + 2; // Skip R and G to reach B.
 
 				// temp = R
 				// R = B
@@ -604,13 +600,12 @@ namespace SolbeTec
 
 				byte storedValue = bitmapData[pixelIndex];
 				
-				bitmapData[pixelIndex] = bitmapData[bytesForB];
-				bitmapData[bytesForB] = storedValue;
+				bitmapData[pixelIndex] = bitmapData[blueIndex];
+				bitmapData[blueIndex] = storedValue;
 			}
 
 			// Then just pass the values to make a EvdaRenImage.
-			EvdaRenImage image = new EvdaRenImage(width, height, bitmapData);
-			return image;
+			return new EvdaRenImage(width, height, bitmapData);
 		}
 		
 		public void SetClipboardImage(IntPtr nsImage)
@@ -620,8 +615,7 @@ namespace SolbeTec
 			// of it.
 			nsPasteboard.ClearContents();
 			// The handle must point to an NSImage, or the cast throws.
-			NSObject nso = Runtime.GetNSObject (nsImage);
-			nsPasteboard.WriteObjects(new NSImage[] {(NSImage)nso});
+			nsPasteboard.WriteObjects(new NSImage[] {(NSImage)Runtime.GetNSObject (nsImage)});
 		}
 		#endregion
 
